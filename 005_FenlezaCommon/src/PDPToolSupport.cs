@@ -200,9 +200,15 @@ namespace Fenleza.Common
 			}
 		}
 
+		/// <summary>
+		/// The other tree's roots join this one with their subtrees.
+		/// </summary>
 		public void Add(SMTree ATree)
 		{
-
+			foreach (SMTreeNode n in ATree.Roots.Values)
+			{
+				Add(n);
+			}
 		}
 		#endregion SMTree methods
 
