@@ -44,6 +44,9 @@ namespace TorroRo
 
                 String[] RawFiles = System.IO.Directory.GetFiles(dlg.SelectedPath, "J*.txt");
                 String[] LogFiles = System.IO.Directory.GetFiles(dlg.SelectedPath, "*.log");
+                // Sorted as the importer sorts them, so files convert in the order of its logs.
+                Array.Sort(RawFiles);
+                Array.Sort(LogFiles);
                 // Job files come first, then log files, which fixes the conversion order.
                 SourceFiles = new string[RawFiles.Length + LogFiles.Length];
                 for (int i = 0; i < RawFiles.Length; i++)

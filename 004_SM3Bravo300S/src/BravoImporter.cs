@@ -79,6 +79,9 @@ namespace SM3.Bravo300S
 			gd.Source = src_path;
 			string[] jobs = Directory.GetFiles(src_path, "J??-????.txt");
 			string[] logs = Directory.GetFiles(src_path, "*.log");
+			// Name order, as FrmMain converts them; Mono lists a folder in directory order.
+			Array.Sort(jobs);
+			Array.Sort(logs);
 			SMan = new SyncMan();
 
 			// iterating over job files
