@@ -178,8 +178,8 @@ namespace Fenleza.Data
             return 0;
         }
         /// <summary>
-        /// Same layout as the tag-based Save, but the group and map IDs come from the caller. Line
-        /// colour is written as 0 here, and Points3d rows carry no ClientID.
+        /// Same layout as the tag-based Save, but the group and map IDs come from the caller.
+        /// Points3d rows carry no ClientID here.
         /// </summary>
         private static int Save(int AMapID, int AGroupID, PolygonLayer ALayer)
         {
@@ -263,9 +263,10 @@ namespace Fenleza.Data
                     insObjects.Add("Tag", 0);
                     insObjects.Add("stLineStyle", 0);
                     insObjects.Add("stLineWidth", 1);
-                    insObjects.Add("stLineColor", 0);
-                    insObjects.Add("stFillStyle", 11);
                     int fillcolor = p.Style.FillColor.B * 65536 + p.Style.FillColor.G * 256 + p.Style.FillColor.R;
+                    int bndcolor = p.Style.BndColor.B * 65536 + p.Style.BndColor.G * 256 + p.Style.BndColor.R;
+                    insObjects.Add("stLineColor", bndcolor);
+                    insObjects.Add("stFillStyle", 11);
                     insObjects.Add("stFillColor", fillcolor);
                     insObjects.Add("stFillChar", "!");
                     insObjects.Add("stFontID", 69);
@@ -482,9 +483,9 @@ namespace Fenleza.Data
                         p=new SpatialObject(r);
                         int idx=1;
                         int prvpt = ((int)hidx[0]) + 1;
-                        // Only segments that end at a later separator become holes. The last
-                        // separator always has a segment after it, and this loop never reads that
-                        // segment.
+                        // Each hole runs from its separator to the next one; the end of the
+                        // points closes the last hole.
+                        hidx.Add(pts.Length);
                         while (idx < hidx.Count)
                         {
                             int npt = (int)hidx[idx++];

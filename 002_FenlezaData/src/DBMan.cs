@@ -402,7 +402,8 @@ namespace Fenleza.Data
                     MappingTables.Add((string)tableRow["TABLE_NAME"]);
 
                 // MetaData is created only if absent, and a failed create is logged, not thrown.
-                if (!MappingTables.Contains("MetaData")) CreateMetaDataTable();
+                // The table created is listed, so that GetConnection finds it.
+                if (!MappingTables.Contains("MetaData")) { CreateMetaDataTable(); MappingTables.Add("MetaData"); }
 
                 if (_IsPAM)
                 {
@@ -1005,12 +1006,11 @@ namespace Fenleza.Data
                  return "'" + tmp + "'";
             }
 
-            // Access literals are wrapped in double quotes unless the text holds a double quote.
-            // Text holding both quote kinds is rejected. IndexOf > 0 ignores a quote in the first
-            // position.
-            if ((str.IndexOf("'") > 0) && (str.IndexOf("\"") > 0))
+            // Access literals are wrapped in double quotes unless the text holds a double quote,
+            // in any position. Text holding both quote kinds is rejected.
+            if ((str.IndexOf("'") >= 0) && (str.IndexOf("\"") >= 0))
                 throw new Exception("String " + str + " is of illegal format.");
-            else if (str.IndexOf("\"") > 0)
+            else if (str.IndexOf("\"") >= 0)
                 return "'" + str + "'";
             else
                 return "\"" + str + "\"";
