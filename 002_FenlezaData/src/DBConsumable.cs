@@ -170,9 +170,10 @@ namespace Fenleza.Data
         {
             switch (AChemType)
             {
-                // Only cCTFertiliser gives the fertiliser type. cCTOrganic maps to chemical here,
-                // though GetConType treats it as Fert.
+                // Fertiliser and organic give the fertiliser type, as GetConType treats them;
+                // every other kind is a chemical.
                 case DBChemType.cCTFertiliser:
+                case DBChemType.cCTOrganic:
                     return DBVRTConType.ctVRTFert;
                 default:
                     return DBVRTConType.ctVRTChem;

@@ -951,10 +951,9 @@ namespace Fenleza.Data
         // Special Config Functions
         public static void SetConfigStr(string AKey, string AValue)
         {
-            string Curr = GetConfigStr(AKey);
-            // A stored empty value counts as missing, so a key whose value is "" gets another row
-            // inserted instead of being updated.
-            if (Curr.Length == 0)
+            // A key without a row gets one inserted; a key that has one, even with the value "",
+            // is updated.
+            if (DirectLoadTable(cnMapping, "Config", "WHERE [Domain]='" + EscapeLiteral(AKey) + "'").Rows.Count == 0)
             {
                 InsertQuery add = new InsertQuery("Config");
                 add.Add("ClientID", ClientID);

@@ -83,14 +83,12 @@ namespace Fenleza.Data
         }
 
 		/// <summary>
-		/// Writes the Name line only when Name is non-empty, then one "key=value" line per entry.
-		/// Create always reads the first line as Name.
+		/// Writes the Name line, empty for a memo without a name, then one "key=value" line per
+		/// entry. Create always reads the first line as Name.
 		/// </summary>
 		public string GetMemoStr() 
 		{
-			string	memostr = "";
-			if( Name.Length > 0 )
-				memostr += Name + "\r\n";
+			string	memostr = Name + "\r\n";
 
 			foreach (string strKey in Data.Keys)
 			{

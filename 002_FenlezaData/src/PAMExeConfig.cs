@@ -37,7 +37,7 @@ namespace Fenleza.Data
 
         private static PAMVersion _PAMVer;
 
-        public static PAMVersion PAMVer;
+        public static PAMVersion PAMVer { get { return _PAMVer; } }
 
         public static bool IsLoaded
         {
@@ -68,8 +68,8 @@ namespace Fenleza.Data
 			PAMDataBase = xDoc.SelectSingleNode("/Function/Config/DatabaseSettings/PAMDatabase").InnerText;
 			UseMTE = GetFlag(xDoc, "UseMTE");
 			UseMSSQL = GetFlag(xDoc, "UseMSSQL");
-			// XPath is case-sensitive, so the element must be spelled "UseMulticlient" exactly.
-			UseMultiClient = GetFlag(xDoc, "UseMulticlient");
+			// XPath is case-sensitive: the element is spelled "UseMultiClient", as DBConnection reads it.
+			UseMultiClient = GetFlag(xDoc, "UseMultiClient");
 			UseNet = GetFlag(xDoc, "UseNet");
         }
 
