@@ -306,6 +306,10 @@ namespace Tests
 			DBMan.SetConfigStr("Fresh", "a");
 			Assert.Equal("a", DBMan.GetConfigStr("Fresh"));
 			Assert.Equal("", DBMan.GetConfigStr("Never"));
+			DBMan.SetConfigStr("Owner's note", "first");
+			DBMan.SetConfigStr("Owner's note", "second");
+			Assert.Equal("second", DBMan.GetConfigStr("Owner's note"));
+			Assert.Equal(1, DBMan.Count("Config", "WHERE [Domain]='Owner''s note'"));
 		}
 	}
 }

@@ -953,7 +953,11 @@ namespace Fenleza.Data
         {
             // A key without a row gets one inserted; a key that has one, even with the value "",
             // is updated.
-            if (DirectLoadTable(cnMapping, "Config", "WHERE [Domain]='" + EscapeLiteral(AKey) + "'").Rows.Count == 0)
+            OleDbDataAdapter adapter = new OleDbDataAdapter("SELECT Value1 FROM Config WHERE [Domain]=?", cnMapping);
+            adapter.SelectCommand.Parameters.AddWithValue("@Domain", AKey);
+            DataTable rows = new DataTable();
+            adapter.Fill(rows);
+            if (rows.Rows.Count == 0)
             {
                 InsertQuery add = new InsertQuery("Config");
                 add.Add("ClientID", ClientID);
