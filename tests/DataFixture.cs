@@ -106,9 +106,9 @@ namespace Tests
 		/// A SQL Server mode: Database.cfg names the server (a folder here) and the databases,
 		/// Pamexe.config sets UseMSSQL.
 		/// </summary>
-		public static string ConnectSqlServer(string AMappingSQL = "")
+		public static string ConnectSqlServer(string AMappingSQL = "", string AProduct = "PAM")
 		{
-			string dir = NewInstall("PAM");
+			string dir = NewInstall(AProduct);
 			string server = Directory.CreateDirectory(Path.Combine(dir, "server")).FullName;
 			File.WriteAllText(Path.Combine(dir, "Database.cfg"), "server=" + server + "\r\npamdatabase=PAM_Data\r\npammappingdatabase=PAM_Mapping\r\n");
 			File.WriteAllText(Path.Combine(dir, "Pamexe.config"), "<Function><Config><UseMSSQL>1</UseMSSQL></Config></Function>");

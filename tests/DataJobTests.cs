@@ -140,6 +140,9 @@ namespace Tests
 			Assert.Null(DBConsumable.Load(gd, 3));
 			Assert.Single(DBConsumable.LoadFertilizers().Rows);
 			Assert.Single(DBConsumable.LoadChemicals().Rows);
+
+			DataFixture.ConnectSqlServer("INSERT INTO Consumables VALUES (1, 'Urea', 2, NULL), (2, 'Roundup', 0, NULL);", "FSL");
+			Assert.Equal("Roundup", DBConsumable.LoadChemicals().Rows.Cast<DataRow>().Single()["ConsumableName"]);
 		}
 
 		[Fact]
@@ -178,7 +181,7 @@ namespace Tests
 		public void CropsAndVarietiesInPam()
 		{
 			DataFixture.ConnectPAM("INSERT INTO CropNames VALUES (1, 'Wheat ', 3, 8, NULL, NULL, '" + CropGuid + "'), (2, 'Oats', NULL, NULL, NULL, NULL, NULL);" +
-				"INSERT INTO CropVarieties VALUES (0, 1, 10, 'Axe', -1, '{00000000-0000-0000-0000-0000000000D1}'), (0, 1, 11, 'Mace', -1, NULL), (0, 2, 12, 'Yallara', -1, NULL);");
+				"INSERT INTO CropVarieties VALUES (0, 1, 10, 'Axe', -1, '{00000000-0000-0000-0000-0000000000D1}'), (0, 1, 11, 'Mace', -1, NULL), (0, 2, 12, 'Yallara', -1, NULL), (0, 7, 13, 'Stray', -1, NULL);");
 			GenericData gd = new GenericData();
 			DBCrop.LoadAll(gd);
 			SMCrop wheat = (SMCrop)gd[new Guid(CropGuid)];
@@ -197,6 +200,7 @@ namespace Tests
 			Assert.True(one.Contains(wheat.UID));
 			Assert.Equal("Oats", DBCrop.LoadCrop(one, 2).Name);
 			Assert.Null(DBCrop.LoadCrop(one, 99));
+			Assert.Null(DBCrop.LoadVariety(one, 13));
 		}
 
 		[Fact]
@@ -257,6 +261,15 @@ namespace Tests
 			again.Create(unnamed.GetMemoStr());
 			Assert.Equal("", again.Name);
 			Assert.Equal("1", again["Only"]);
+
+			DBMemo timed = new DBMemo();
+			timed.Add("Start", "10:16:57");
+			again = new DBMemo();
+			again.Create(timed.GetMemoStr());
+			Assert.Equal("10:16:57", again["Start"]);
+			again = new DBMemo();
+			again.Create(new DBMemo().GetMemoStr());
+			Assert.Equal(0, again.Count);
 		}
 
 		[Fact]
@@ -289,6 +302,9 @@ namespace Tests
 				Assert.Equal(true, field("UseMSSQL"));
 				Assert.Equal(true, field("UseMultiClient"));
 				Assert.Equal(false, field("UseNet"));
+				Assert.True(PAMExeConfig.IsLoaded);
+				Assert.Contains("Data Source=srv1;", PAMExeConfig.PAMDataConnectionString);
+				Assert.Contains("Initial Catalog=PAM_Data;", PAMExeConfig.PAMQueriesConnectionString);
 			}
 			finally
 			{
@@ -310,6 +326,13 @@ namespace Tests
 			DBMan.SetConfigStr("Owner's note", "second");
 			Assert.Equal("second", DBMan.GetConfigStr("Owner's note"));
 			Assert.Equal(1, DBMan.Count("Config", "WHERE [Domain]='Owner''s note'"));
+
+			string mapping = Path.Combine(DataFixture.ConnectSqlServer("INSERT INTO Config (ClientID, Domain, Value1) VALUES (6, 'Units', 'acres');"), "server", "PAM_Mapping");
+			Assert.Equal("", DBMan.GetConfigStr("Units"));
+			DBMan.SetConfigStr("Units", "ha");
+			DBMan.SetConfigStr("Units", "m2");
+			Assert.Equal("m2", DBMan.GetConfigStr("Units"));
+			Assert.Equal("5|m2 6|acres", DataFixture.Sqlite(mapping, "SELECT ClientID, Value1 FROM Config WHERE Domain='Units' ORDER BY ClientID;").Replace("\n", " "));
 		}
 	}
 }

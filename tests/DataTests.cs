@@ -69,6 +69,16 @@ namespace Tests
 			DataTable rows = DBMan.Select("Config", DBMan.GetWHERE("Config") + " [Domain]='Country'");
 			Assert.Equal("3", rows.Rows.Cast<DataRow>().Single()["Value1"]);
 			Assert.Equal("'it''s'", DBMan.Quote("it's"));
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				Assert.Equal("2021-03-05T14:07:09.250", DBMan.GetSQLTimeStr(new DateTime(2021, 3, 5, 14, 7, 9, 250)));
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
 		}
 
 		[Fact]

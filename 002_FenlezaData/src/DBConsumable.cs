@@ -114,7 +114,7 @@ namespace Fenleza.Data
 
         public static DataTable LoadChemicals()
         {
-            if (DBMan.IsMSSQL)
+            if (DBMan.IsPAM && DBMan.IsMSSQL)
                 return DBMan.Select("Consumables", "WHERE [CurrentlyInUse]<>0 AND [Type]=2");
             else
                 if (DBMan.IsPAM)

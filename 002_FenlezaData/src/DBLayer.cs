@@ -23,7 +23,7 @@ namespace Fenleza.Data
         public static int Save(PolygonLayer ALayer)
         {
             // Returns 1 without writing when the layer's map has no DBGroupTag to give the group
-            // and map IDs. Any other path, failures included, returns 0.
+            // and map IDs, -1 when the save fails part way, and 0 on success.
             if (ALayer.Map==null || ! (ALayer.Map is FPMap) || ! ( ((FPMap)ALayer.Map).Tag is DBGroupTag ))
                 return 1;
             FPMap map = ALayer.Map as FPMap;
@@ -173,8 +173,8 @@ namespace Fenleza.Data
             catch(Exception e)
             {
                 Log.Err("Failed to Save Layer Boundaries in DB.",e);
+                return -1;
             }
-            // Errors are logged, not thrown, so 0 is returned even when the save stopped part way.
             return 0;
         }
         /// <summary>
@@ -328,8 +328,9 @@ namespace Fenleza.Data
             catch (Exception e)
             {
                 Log.Err("Failed to Save Layer Boundaries in DB.", e);
+                return -1;
             }
-            // Failures are only logged; callers always get 0.
+            // Failures are logged and give -1; a completed save gives 0.
             return 0;
         }
 

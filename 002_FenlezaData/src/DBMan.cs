@@ -54,7 +54,7 @@ namespace Fenleza.Data
             {
                 // UID is the text primary key. Each column takes its type from the DataColumn
                 // type, and columns of other types are logged and left out of the table.
-                SQL = "CREATE TABLE " + name + "(UID TEXT(40) CONSTRAINT PK_UID PRIMARY KEY";
+                SQL = "CREATE TABLE [" + name + "](UID TEXT(40) CONSTRAINT PK_UID PRIMARY KEY";
                 for (int i = 0; i < AData.Columns.Count; i++)
                 {
                     DataColumn col = AData.Columns[i];
@@ -486,6 +486,7 @@ namespace Fenleza.Data
                     cPath = (string)val;
             }
 
+            if (cnClients != null) cnClients.Close();
             cnClients = ConnectDB(cPath);
             FixGuids(cnClients, "ClientBudget");
 
@@ -508,6 +509,7 @@ namespace Fenleza.Data
         public static DataTable GetAllClients()
         {
             string cPath = (string)Fenleza.Common.RegMan.GetVal("CBFile");
+            if (cnClients != null) cnClients.Close();
             cnClients = ConnectDB(cPath);
             FixGuids(cnClients, "ClientBudget");
             
@@ -709,7 +711,7 @@ namespace Fenleza.Data
                              ATime.Day.ToString("00.") + "T" +
                              ATime.Hour.ToString("00.") + ":" +
                              ATime.Minute.ToString("00.") + ":" +
-                             ATime.Second.ToString("00.000");
+                             (ATime.Second + ATime.Millisecond / 1000d).ToString("00.000", System.Globalization.CultureInfo.InvariantCulture);
 
             }
             else
@@ -794,9 +796,9 @@ namespace Fenleza.Data
             {
                 string drive = Path.GetFileNameWithoutExtension(PAMDBName);
                 string ext = Path.GetExtension(PAMDBName);
-                // Removes the extra digits beyond three from the file name and adds a dot before
-                // the extension. Path.GetExtension already includes its own dot.
-                return drive.Remove(drive.Length + 3 - numString.Length) + (string)"." + ext;
+                // Removes the extra digits beyond three from the file name. Path.GetExtension
+                // already includes its own dot.
+                return drive.Remove(drive.Length + 3 - numString.Length) + ext;
             }
             else
                 return PAMDBName;
@@ -928,7 +930,7 @@ namespace Fenleza.Data
 
         public static string GetConfigStr(string AKey)
         {
-            DataTable data = DirectLoadTable(cnMapping, "Config", "WHERE [Domain]='" + EscapeLiteral(AKey) + "'");
+            DataTable data = DirectLoadTable(cnMapping, "Config", GetWHERE("Config") + " [Domain]='" + EscapeLiteral(AKey) + "'");
             if (data.Rows.Count > 0)
                 return (string)data.Rows[0]["Value1"];
             else
@@ -953,7 +955,7 @@ namespace Fenleza.Data
         {
             // A key without a row gets one inserted; a key that has one, even with the value "",
             // is updated.
-            OleDbDataAdapter adapter = new OleDbDataAdapter("SELECT Value1 FROM Config WHERE [Domain]=?", cnMapping);
+            OleDbDataAdapter adapter = new OleDbDataAdapter("SELECT Value1 FROM Config " + GetWHERE("Config") + " [Domain]=?", cnMapping);
             adapter.SelectCommand.Parameters.AddWithValue("@Domain", AKey);
             DataTable rows = new DataTable();
             adapter.Fill(rows);
@@ -971,8 +973,8 @@ namespace Fenleza.Data
                 upd.Add("ClientID", ClientID);
                 upd.Add("Domain", AKey);
                 upd.Add("Value1", AValue);
-                // The update matches on Domain only, not on ClientID.
-                upd.Filter = "WHERE [Domain]=" + Quote(AKey);
+                // On SQL Server the update matches this client's row only.
+                upd.Filter = GetWHERE("Config") + " [Domain]=" + Quote(AKey);
                 ExecMapping(upd);
             }
         }

@@ -123,15 +123,6 @@ namespace Fenleza.Data
                         value = "";
                     else
                         value = pair.Substring(p + 1);
-                    // Text before a ':' in the value moves into the key: "a=b:c" stores key "ab"
-                    // with value "c".
-                    if (value.Contains(":"))
-                    {
-                        p = value.IndexOf(":");
-                        idx += value.Substring(0, p);
-                        value = value.Substring(p + 1);
-                    }
-
                     // Unlike Add, a repeated key throws ArgumentException here. Existing entries
                     // are not cleared first.
                     Data.Add(idx, value);

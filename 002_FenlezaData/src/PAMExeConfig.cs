@@ -71,6 +71,13 @@ namespace Fenleza.Data
 			// XPath is case-sensitive: the element is spelled "UseMultiClient", as DBConnection reads it.
 			UseMultiClient = GetFlag(xDoc, "UseMultiClient");
 			UseNet = GetFlag(xDoc, "UseNet");
+			// Both connection strings take the forms that DBMan.ConnectDB opens: the SQL Server
+			// database by name on Server, else the Access file that PAMDatabase names.
+			if (UseMSSQL)
+				_PAMDataConnectionString = "Provider=sqloledb;Data Source=" + Server + ";Integrated Security=True;Initial Catalog=" + PAMDataBase + ";Integrated Security=SSPI";
+			else
+				_PAMDataConnectionString = "Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + PAMDataBase;
+			_PAMQueriesConnectionString = _PAMDataConnectionString;
         }
 
         private static bool GetFlag(XmlDocument xDoc, string AFlag)

@@ -852,8 +852,10 @@ namespace Fenleza.Data
             
             int cpid = (int)new DBInt(rcv["CropID"]);
             MelviDex.SMCrop cp = LoadCrop(AMaster, cpid);
-            // The crop is saved only if it is not already in the master data; a missing crop row
-            // leaves cp null here.
+            // A variety whose crop row is missing is not loaded, as LoadAll leaves it out. The
+            // crop is saved only if it is not already in the master data.
+            if (cp == null)
+                return null;
             if (!AMaster.Contains(cp.UID))
                 cp.Save();
 
