@@ -161,8 +161,26 @@ namespace Tests
 			Assert.Equal(0, imp.Load(gd, Path.Combine(card, "J08-0001.txt")));
 			imp.Disconnect();
 			Assert.ThrowsAny<Exception>(() => imp.Load(gd, Path.Combine(card, "J08-0001.txt")));
-			gd = imp.Connect(card);
-			Assert.Equal(0, imp.Load(gd, Path.Combine(card, "J08-0001.txt")));
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
+			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+			try
+			{
+				gd = imp.Connect(card);
+				Assert.Equal(0, imp.Load(gd, Path.Combine(card, "J08-0001.txt")));
+				Assert.Equal(0, imp.Load(gd, Path.Combine(card, "Field.log")));
+			}
+			finally
+			{
+				System.Globalization.CultureInfo.CurrentCulture = culture;
+			}
+			SMLog job = (SMLog)gd["Processing Log"].Single(l => l.Name == "J08-0001.txt");
+			Assert.Equal(39.95, job.Records.Rows[0]["Latitude"]);
+			Assert.Equal(0.5, job.Records.Rows[0]["Flow Rate"]);
+			SMLog field = (SMLog)gd["Processing Log"].Single(l => l.Name == "Field.log");
+			Assert.Equal(39.9, field.Records.Rows[0]["Latitude"]);
+			Assert.Equal(0.305, field.Records.Rows[0]["applied rate"]);
+			Assert.Equal("Bravo 300S Job #Field", field.Description);
+			Assert.Equal(0.0, field.Records.Rows[0]["Distance"]);
 		}
 
 		[Fact]

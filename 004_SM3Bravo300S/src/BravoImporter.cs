@@ -3,6 +3,7 @@ using System.Windows.Forms;
 
 using System.IO;
 using System.Data;
+using System.Globalization;
 using Fenleza.Common;
 using MelviDex;
 using Fenleza.SmartMachines;
@@ -93,6 +94,8 @@ namespace SM3.Bravo300S
 				string code = pname.Substring(1, 2);
 				StreamReader f = new StreamReader(jobs[jobindex]);
 				string line = f.ReadLine();
+				// Only the header line is read, so the file is closed before it is parsed.
+				f.Close();
 				CSVParser parser = new CSVParser(line, ",");
 				CSVParser pdate = new CSVParser(parser[1], "/");
 				// The date field is day/month/two-digit year, and 2000 is added to the year, so
@@ -103,7 +106,6 @@ namespace SM3.Bravo300S
 				// A bad job file is not caught here, so one unreadable job header aborts the whole
 				// Connect.
 				SMan.SaveLog(Log, jobs[jobindex]);
-				f.Close();
 			}
 
 			// Merge runs after the job logs and before the .log files, so only job logs are merged
@@ -113,10 +115,11 @@ namespace SM3.Bravo300S
 			// iterating over application logs
 			for (int logindex = 0; logindex < logs.Length; logindex++)
 			{
+				StreamReader f = null;
 				try
 				{
 					string pname = Path.GetFileNameWithoutExtension(logs[logindex]);
-					StreamReader f = new StreamReader(logs[logindex]);
+					f = new StreamReader(logs[logindex]);
 					string line = f.ReadLine();
 					// Leading comment lines starting with '#' are skipped to reach the first data
 					// line, whose date and time give the log's year.
@@ -136,6 +139,7 @@ namespace SM3.Bravo300S
 				}
 				catch (System.Exception)
 				{
+					if (f != null) f.Close();
 					// A broken .log file is logged and skipped so the remaining files still get
 					// registered.
 					Fenleza.Common.Log.Err("File " + logs[logindex] + " is brocken or of wrong format.");
@@ -195,17 +199,17 @@ namespace SM3.Bravo300S
                             nrow[3] = where;
                             // Field 3 goes to column 1 and field 4 to column 0, so the file order
                             // is reversed when stored.
-                            nrow[1] = double.Parse(parser[3]);
-                            nrow[0] = double.Parse(parser[4]);
-                            nrow["Target Rate"] = double.Parse(parser[5]);
-                            nrow["Rate Applied"] = double.Parse(parser[6]);
-                            nrow["Speed"] = double.Parse(parser[7]);
-                            nrow["Flow Rate"] = double.Parse(parser[8]);
+                            nrow[1] = double.Parse(parser[3], CultureInfo.InvariantCulture);
+                            nrow[0] = double.Parse(parser[4], CultureInfo.InvariantCulture);
+                            nrow["Target Rate"] = double.Parse(parser[5], CultureInfo.InvariantCulture);
+                            nrow["Rate Applied"] = double.Parse(parser[6], CultureInfo.InvariantCulture);
+                            nrow["Speed"] = double.Parse(parser[7], CultureInfo.InvariantCulture);
+                            nrow["Flow Rate"] = double.Parse(parser[8], CultureInfo.InvariantCulture);
                             // A pressure of "nan" leaves the cell empty instead of failing the
                             // whole line.
                             if (!parser[9].Contains("nan"))
-                                nrow["Pressure"] = double.Parse(parser[9]);
-                            nrow["RPM"] = double.Parse(parser[10]);
+                                nrow["Pressure"] = double.Parse(parser[9], CultureInfo.InvariantCulture);
+                            nrow["RPM"] = double.Parse(parser[10], CultureInfo.InvariantCulture);
 
                             Log.Records.Rows.Add(nrow);
                         }
@@ -230,8 +234,6 @@ namespace SM3.Bravo300S
                 }
                 Log.EndLoadData();
 
-                // Post-processing and saving are done only in this path; LoadV301 returns without
-                // either step.
                 SMan.PostProcessLog(Log);
                 Log.Description = "Bravo 300S Job #" + Log.Paddock.Name;
                 Log.Save();
@@ -297,21 +299,21 @@ namespace SM3.Bravo300S
                             nrow[3] = where;
                             // As in the job layout, the first coordinate goes to column 1 and the
                             // second to column 0.
-                            nrow[1] = double.Parse(parser[2]);
-                            nrow[0] = double.Parse(parser[3]);
-                            nrow["sprayed rate"] = double.Parse(parser[4]);
-                            nrow["applied rate"] = double.Parse(parser[5]);
-                            nrow["recovery efficency"] = double.Parse(parser[6]);
-                            nrow["speed"] = double.Parse(parser[7]);
-                            nrow["flow"] = double.Parse(parser[8]);
+                            nrow[1] = double.Parse(parser[2], CultureInfo.InvariantCulture);
+                            nrow[0] = double.Parse(parser[3], CultureInfo.InvariantCulture);
+                            nrow["sprayed rate"] = double.Parse(parser[4], CultureInfo.InvariantCulture);
+                            nrow["applied rate"] = double.Parse(parser[5], CultureInfo.InvariantCulture);
+                            nrow["recovery efficency"] = double.Parse(parser[6], CultureInfo.InvariantCulture);
+                            nrow["speed"] = double.Parse(parser[7], CultureInfo.InvariantCulture);
+                            nrow["flow"] = double.Parse(parser[8], CultureInfo.InvariantCulture);
                             if (!parser[9].Contains("nan"))
-                                nrow["Pressure"] = double.Parse(parser[9]);
-                            nrow["RPM"] = double.Parse(parser[10]);
-                            nrow["sprayed quantity"] = double.Parse(parser[11]);
-                            nrow["applied quantity"] = double.Parse(parser[12]);
-                            nrow["tank level"] = double.Parse(parser[13]);
-                            nrow["covered area"] = double.Parse(parser[14]);
-                            nrow["row width"] = double.Parse(parser[15]);
+                                nrow["Pressure"] = double.Parse(parser[9], CultureInfo.InvariantCulture);
+                            nrow["RPM"] = double.Parse(parser[10], CultureInfo.InvariantCulture);
+                            nrow["sprayed quantity"] = double.Parse(parser[11], CultureInfo.InvariantCulture);
+                            nrow["applied quantity"] = double.Parse(parser[12], CultureInfo.InvariantCulture);
+                            nrow["tank level"] = double.Parse(parser[13], CultureInfo.InvariantCulture);
+                            nrow["covered area"] = double.Parse(parser[14], CultureInfo.InvariantCulture);
+                            nrow["row width"] = double.Parse(parser[15], CultureInfo.InvariantCulture);
                             nrow["boom type"] = parser[16];
                             nrow["sections"] = int.Parse(parser[17]);
 
@@ -338,7 +340,10 @@ namespace SM3.Bravo300S
                 }
                 f.Close();
 
-                // completed
+                // completed: post-processed and saved as the job files are
+                SMan.PostProcessLog(Log);
+                Log.Description = "Bravo 300S Job #" + Log.Paddock.Name;
+                Log.Save();
                 return 0;
             }
         }
