@@ -33,6 +33,7 @@ namespace Tests
 			Assert.Contains("first failure 17", text);
 			Assert.Contains("inner reason 17", text);
 			Assert.Equal(Log.Mode.Dump, Log.ErrMode);
+			Assert.Empty(TorroRoTests.Answering(() => Assert.Equal(Log.Mode.Dump, Log.MsgMode)));
 		}
 
 		[Fact]
@@ -93,6 +94,8 @@ namespace Tests
 			Assert.Equal("", StringMaster.Match("x", new string[0]));
 			Assert.Equal("", StringMaster.Match("x", new string[0], out sim));
 			Assert.Equal(-100000, sim);
+			Assert.Equal(2 / 9d, StringMaster.GetSimilarity("ab", "xxab"), 9);
+			Assert.Equal(2 / 9d, StringMaster.GetSimilarity("xxab", "ab"), 9);
 		}
 
 		[Fact]
@@ -140,6 +143,9 @@ namespace Tests
 			t.Length = 2;
 			Assert.Equal("ab", (string)t);
 			Assert.Equal("ab (2)", t.ToString());
+			StrDbf unset = new StrDbf().Clone();
+			unset.Val = "abcd";
+			Assert.Equal(4, unset.Length);
 		}
 
 		[Fact]

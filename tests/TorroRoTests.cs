@@ -36,9 +36,10 @@ namespace Tests
 
 		/// <summary>
 		/// Runs a handler of the form, answering its dialogs: a folder dialog with OK (it opens
-		/// on the folder last used), a message box by closing it; gives the messages shown.
+		/// on the folder last used), a message box or an error form by closing it; gives the
+		/// messages shown.
 		/// </summary>
-		private static List<string> Answering(Action AnAction)
+		public static List<string> Answering(Action AnAction)
 		{
 			List<string> shown = new List<string>();
 			Timer t = new Timer();
@@ -52,6 +53,11 @@ namespace Tests
 					else if (f.GetType().Name == "MessageBoxForm")
 					{
 						shown.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+						f.Close();
+					}
+					else if (f is Fenleza.Common.Support.FrmCrash)
+					{
+						shown.Add(((Fenleza.Common.Support.FrmCrash)f).Message);
 						f.Close();
 					}
 				}

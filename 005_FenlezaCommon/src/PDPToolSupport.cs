@@ -74,11 +74,11 @@ namespace Fenleza.Common
 		}
 
 		/// <summary>
-		/// str must not be null.
+		/// str must not be null. A length of -1 leaves the length unset, as Clone passes it on.
 		/// </summary>
 		public StrDbf(string str, int ALength)
 		{
-			if (str.Length > ALength)
+			if (ALength >= 0 && str.Length > ALength)
 			{
 				_Val = str.Substring(0, ALength);
 			}

@@ -142,7 +142,7 @@ namespace Fenleza.Common
 
 			_LogFileName = LogFilePath + "\\PDPLog.txt";
 			_ErrMode = (string)new RegStr("Log_ErrorMode", "Show");
-			_MsgMode = (string)new RegStr("Log_MessageMode", "Log");
+			_MsgMode = (string)new RegStr("Log_MessageMode", "Dump");
 			_ExitMode = (string)new RegStr("Log_ExitMode", "Silent");
 			// CreateText overwrites the file from any earlier run.
 			LogFile = System.IO.File.CreateText(_LogFileName);

@@ -92,7 +92,7 @@ namespace Fenleza.Common
 		{
 			double result = 0;
 
-			for (int offset = -str2.Length; offset < str1.Length; offset++)
+			for (int offset = -str1.Length; offset < str2.Length; offset++)
 			{
 				for (int i = 0; i < str1.Length; i++)
 				{
