@@ -145,6 +145,18 @@ namespace Tests
 			Assert.Equal("0.310000", log.Rows[0]["sprayed_ra"]);
 			Assert.Equal("Boom A", log.Rows[0]["boom_type"]);
 			Assert.Equal("10", log.Rows[0]["sections"]);
+
+			output = NewFolder();
+			using (FrmMain form = new FrmMain())
+			{
+				form.Show();
+				SetSetting("LastPath", NewFolder("J07-0001.txt", Card()[1], "J09-0001.txt", "1,31/01/12,09:00:00,bad,39.95,0.5,0.49,12,0.5,nan,0\n"));
+				Click(form, "btSelectFiles_Click");
+				SetSetting("LastOutputPath", output);
+				Assert.Contains("bad,39.95", Click(form, "btConvert_Click").Single());
+			}
+			Assert.Equal(2, Shape.Read(Path.Combine(output, "J07-0001")).Points.Count);
+			Assert.False(File.Exists(Path.Combine(output, "J09-0001.shp")));
 		}
 
 		[Fact]

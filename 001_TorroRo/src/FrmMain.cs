@@ -159,6 +159,9 @@ namespace TorroRo
                     // The output keeps the source base name, e.g. "J01.txt" becomes "J01.shp" in
                     // the chosen folder.
                     Fmt.Export(LogMap, AnOutputFolder + "\\" + Path.GetFileNameWithoutExtension(AStreamName) + ".shp");
+                    // Emptied once written, so that a later file's conversion writes only the log
+                    // that its own Load filled, not this one again under its name.
+                    Table.Rows.Clear();
                 }
             }
         }
