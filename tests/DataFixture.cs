@@ -13,7 +13,7 @@ namespace Tests
 	/// </summary>
 	public static class DataFixture
 	{
-		public static readonly string SqlFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../002_FenlezaData/sql"));
+		public static readonly string SqlFolder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../Fenleza.Data/sql"));
 
 		public static string NewDb(string APath, string[] ALayouts, string AnSQL = "")
 		{
