@@ -30,7 +30,7 @@ namespace Fenleza.Data
             if (DBMan.IsPAM)
             {
 				cons.Name = (string)row["Consumable"];
-	            type = (int) new DBInt(row["Type"]);
+	            type = new DBInt(row["Type"]);
                 string sChemType;
                 // A null ChemType becomes "???", so the chemical-type character is '?'.
                 if (row["ChemType"] != DBNull.Value)
@@ -64,7 +64,7 @@ namespace Fenleza.Data
 					row["ConsumableName"] = "Undefined";
 				
 				cons.Name = (string)row["ConsumableName"];
-                type = (int)new DBInt(row["ConType"]);
+                type = new DBInt(row["ConType"]);
                 // ConType 2 marks a fertiliser container. Every other value, including the
                 // chemical container 0, maps to Undefined.
                 if (type == 2)

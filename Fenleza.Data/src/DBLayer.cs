@@ -38,7 +38,7 @@ namespace Fenleza.Data
                 {
                     // An existing layer with the same name in this group is reused. Its objects
                     // are deleted so the save replaces them rather than adding to them.
-                    layerid=(int)(new DBInt(row["LayerID"]));
+                    layerid=new DBInt(row["LayerID"]);
                     //Delete previous stuff for this layer (objects)
                     DBMan.Delete("Objects", "WHERE LayerID=" + layerid);
                 }
@@ -193,7 +193,7 @@ namespace Fenleza.Data
                 {
                     // A layer with the same name in the group keeps its LayerID and Layers row.
                     // Only its objects are removed before rewriting.
-                    layerid=(int)(new DBInt(row["LayerID"]));
+                    layerid=new DBInt(row["LayerID"]);
                     //Delete previous stuff for this layer (objects)
                     DBMan.Delete("Objects", "WHERE LayerID=" + layerid);
                 }
@@ -358,8 +358,8 @@ namespace Fenleza.Data
             if (dr != null)
             {
                 ret = new LayerGroupRef(ADescription);
-                ret.MapID = (int)new DBInt(dr["MapID"]);
-                ret.LayerGroupID = (int)new DBInt(dr["LayerGroupID"]);
+                ret.MapID = new DBInt(dr["MapID"]);
+                ret.LayerGroupID = new DBInt(dr["LayerGroupID"]);
                 // ServerGUID is optional and must hold a Guid string when present.
                 if (dr["ServerGUID"]!=DBNull.Value)
                 {
@@ -385,7 +385,7 @@ namespace Fenleza.Data
                 // On MSSQL, the group goes under the first map of the current ClientID. This
                 // assumes such a map exists, because a null row would fail on the next line.
                 dr = DBMan.SelectFirst("Maps", "WHERE ClientID=" + DBMan.ClientID.ToString());
-                mapid = (int)new DBInt(dr["MapID"]);
+                mapid = new DBInt(dr["MapID"]);
             }
             MBR mbr = AnMbrRWGS;
             // Without a bounding box, the group gets an extent far larger than any real
@@ -433,7 +433,7 @@ namespace Fenleza.Data
             if (layerei == null)
                 return null;
             PolygonLayer ret = new PolygonLayer();
-            int lid = (int)new DBInt(layerei["LayerID"]);
+            int lid = new DBInt(layerei["LayerID"]);
             ret.Name = (string)layerei["Description"];
             if (layerei["ServerGUID"]!=DBNull.Value)
             {
@@ -449,7 +449,7 @@ namespace Fenleza.Data
             DataTable dtmain = DBMan.Select("Objects", "WHERE [LayerID]=" + lid + " AND [ObjectType]=" + 1 + " ORDER BY [ObjectID]");
             foreach (DataRow rmain in dtmain.Rows)
             {
-                int objid = (int)new DBInt(rmain["ObjectID"]);
+                int objid = new DBInt(rmain["ObjectID"]);
                 DataTable dtpoints=DBMan.Select("Points3d", "WHERE [ObjectID]=" + objid + " ORDER BY [PointID]");
                 // Objects with fewer than 3 stored points, separators included, are skipped.
                 if (dtpoints.Rows.Count >= 3)
@@ -518,14 +518,14 @@ namespace Fenleza.Data
                     object ostfillstyle = rmain["stFillStyle"];
                     int fillstyle = -1;
                     if (ostfillstyle != DBNull.Value)
-                        fillstyle = (int)new DBInt(ostfillstyle);
+                        fillstyle = new DBInt(ostfillstyle);
                     object ostfillcolor = rmain["stFillColor"];
                     object ostlinecolor = rmain["stLineColor"];
                     // Fill is applied only when the fill style is above 0, is not 1, and has a
                     // colour. Otherwise UseFill keeps the StdPolygonStyle default.
                     if (fillstyle > 0 && fillstyle != 1 && ostfillcolor != DBNull.Value)
                     {
-                        int fillcolor = (int)new DBInt(ostfillcolor);
+                        int fillcolor = new DBInt(ostfillcolor);
                         // Unpacks the low-byte-red layout written by Save. 1971210 gives R=10,
                         // G=20, B=30, and alpha is always opaque.
                         p.Style.FillColor = Color.FromArgb(fillcolor & 0xff, (fillcolor & 0xff00) >> 8, (fillcolor & 0xff0000) >> 16);
@@ -534,7 +534,7 @@ namespace Fenleza.Data
                     if (ostlinecolor != DBNull.Value)
                     {
                         p.Style.ShowBnd = true;
-                        int bndcolor = (int)new DBInt(ostlinecolor);
+                        int bndcolor = new DBInt(ostlinecolor);
                         p.Style.BndColor = Color.FromArgb(bndcolor & 0xff, (bndcolor & 0xff00) >> 8, (bndcolor & 0xff0000) >> 16);
                     }
                     ret.Add(p);
@@ -550,7 +550,7 @@ namespace Fenleza.Data
             if (layerei == null)
                 return null;
             PointLayer ret = new PointLayer();
-            int lid = (int)new DBInt(layerei["LayerID"]);
+            int lid = new DBInt(layerei["LayerID"]);
             ret.Name = (string)layerei["Description"];
             if (layerei["ServerGUID"] != DBNull.Value)
             {
@@ -591,7 +591,7 @@ namespace Fenleza.Data
                 Pt3Text p3t = new Pt3Text((double)rmain["X"], (double)rmain["Y"], txt);
                 if (rmain["LineWidth"]!=DBNull.Value)
                 {
-                    p3t.Style.LineWidth = (double)new DBInt(rmain["LineWidth"]);
+                    p3t.Style.LineWidth = new DBInt(rmain["LineWidth"]);
                 }
                 if (rmain["LineColor"] != DBNull.Value)
                 {
@@ -607,7 +607,7 @@ namespace Fenleza.Data
                 {
                     p3t.Style.FillColor = (Color)new DBColor(rmain["FontColor"]);
                 }
-                int objid = (int)new DBInt(rmain["ObjID"]);
+                int objid = new DBInt(rmain["ObjID"]);
                 ret.Add(p3t);
             }
             ret.Visible = true;
@@ -619,7 +619,7 @@ namespace Fenleza.Data
             if (layerei == null)
                 return null;
             PointLayer ret = new PointLayer();
-            int lid = (int)new DBInt(layerei["LayerID"]);
+            int lid = new DBInt(layerei["LayerID"]);
             ret.Name = (string)layerei["Description"];
             if (layerei["ServerGUID"] != DBNull.Value)
             {
@@ -662,7 +662,7 @@ namespace Fenleza.Data
                 Pt3Text p3t = new Pt3Text((double)rmain["X"], (double)rmain["Y"], txt);
                 if (rmain["LineWidth"] != DBNull.Value)
                 {
-                    p3t.Style.LineWidth = (double)new DBInt(rmain["LineWidth"]);
+                    p3t.Style.LineWidth = new DBInt(rmain["LineWidth"]);
                 }
                 if (rmain["LineColor"] != DBNull.Value)
                 {
@@ -677,7 +677,7 @@ namespace Fenleza.Data
                     p3t.Style.FillColor = (Color)new DBColor(rmain["FontColor"]);
                 }
                 // Type 6 is drawn without fill or boundary; others get both.
-                if (((int)new DBInt(rmain["ObjectType"]))==6) // Arrow
+                if (new DBInt(rmain["ObjectType"])==6) // Arrow
                 {
                     p3t.Style.UseFill=false;
                     p3t.Style.ShowBnd=false;
@@ -689,7 +689,7 @@ namespace Fenleza.Data
                 }
                 // A label is shown only for non-empty text, so type 5 points never get one.
                 p3t.Style.ShowLabel = p3t.Text.Length > 0;
-                int objid = (int)new DBInt(rmain["ObjID"]);
+                int objid = new DBInt(rmain["ObjID"]);
                 ret.Add(p3t);
             }
             ret.Visible = true;
@@ -704,7 +704,7 @@ namespace Fenleza.Data
             if (layerei == null)
                 return null;
             LineLayer ret = new LineLayer();
-            int lid = (int)new DBInt(layerei["LayerID"]);
+            int lid = new DBInt(layerei["LayerID"]);
             ret.Name = (string)layerei["Description"];
             if (layerei["ServerGUID"] != DBNull.Value)
             {
@@ -720,7 +720,7 @@ namespace Fenleza.Data
             DataTable dtmain = DBMan.Select("Objects", "WHERE [LayerID]=" + lid + " AND [ObjectType]=" + 2 + " ORDER BY [ObjectID]");
             foreach (DataRow rmain in dtmain.Rows)
             {
-                int objid = (int)new DBInt(rmain["ObjectID"]);
+                int objid = new DBInt(rmain["ObjectID"]);
                 DataTable dtpoints = DBMan.Select("Points3d", "WHERE [ObjectID]=" + objid + " ORDER BY [PointID]");
                 // Lines with fewer than 2 points are skipped.
                 if (dtpoints.Rows.Count >= 2)
@@ -736,20 +736,20 @@ namespace Fenleza.Data
                     object ostfillstyle = rmain["stFillStyle"];
                     int fillstyle = -1;
                     if (ostfillstyle != DBNull.Value)
-                        fillstyle = (int)new DBInt(ostfillstyle);
+                        fillstyle = new DBInt(ostfillstyle);
                     object ostfillcolor = rmain["stFillColor"];
                     object ostlinecolor = rmain["stLineColor"];
                     // The fill rule is the same as for polygons, applied to the line's style.
                     if (fillstyle > 0 && fillstyle != 1 && ostfillcolor != DBNull.Value)
                     {
-                        int fillcolor = (int)new DBInt(ostfillcolor);
+                        int fillcolor = new DBInt(ostfillcolor);
                         l.Style.FillColor = Color.FromArgb(fillcolor & 0xff, (fillcolor & 0xff00) >> 8, (fillcolor & 0xff0000) >> 16);
                         l.Style.UseFill = true;
                     }
                     if (ostlinecolor != DBNull.Value)
                     {
                         l.Style.ShowBnd = true;
-                        int bndcolor = (int)new DBInt(ostlinecolor);
+                        int bndcolor = new DBInt(ostlinecolor);
                         l.Style.BndColor = Color.FromArgb(bndcolor & 0xff, (bndcolor & 0xff00) >> 8, (bndcolor & 0xff0000) >> 16);
                     }
                     ret.Add(l);

@@ -360,7 +360,7 @@ namespace Fenleza.Data
 
                     DataTable configTables = DirectLoadTable(cnClients, "Config", GetWHERE("Config") + " [Domain]='Country'");
                     if (configTables.Rows.Count > 0)
-                        _CountryCode = (int)new DBInt(configTables.Rows[0]["Value1"]);
+                        _CountryCode = new DBInt(configTables.Rows[0]["Value1"]);
 
 
                     // cnClients was opened by GetCurrentClient. It is only kept open long enough
@@ -998,7 +998,7 @@ namespace Fenleza.Data
             String guidStr = "'{" + AnUID.ToString().ToUpper() + "}'";
             DataRow row = DBMan.SelectFirst(ATable, "WHERE [GUID]=" + guidStr);
             if (row != null)
-                return (int)new DBInt(row[IDColumn]);
+                return new DBInt(row[IDColumn]);
             else
                 return -1;
         }
@@ -1116,7 +1116,7 @@ namespace Fenleza.Data
                 // value leave one with it and give two new GUIDs.
                 for (int i = 1; i < table2.Rows.Count; i++)
                 {
-                    Int32 imgID = (Int32)(new DBInt(table2.Rows[i][0]));
+                    Int32 imgID = new DBInt(table2.Rows[i][0]);
                     UpdateQuery upd = new UpdateQuery("Images","WHERE ImageID="+imgID.ToString());
                     upd.Add("ServerGUID", Guid.NewGuid());
                     ExecMapping(upd);

@@ -258,7 +258,7 @@ namespace SM3.Bravo300S
                 Log.CSSignature = "WGS 84";
 
                 // get the data source
-                string LogPath = ((object[])SMan.SourceOf(Log.Name))[0].ToString();
+                string LogPath = SMan.SourceOf(Log.Name)[0].ToString();
 
                 // define article fileds
                 Log.AddColumn("sprayed rate", typeof(double));

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Data;
 using System.IO;
 
@@ -122,7 +121,7 @@ namespace TorroRo
             //Export Shape files
             FmtESRI Fmt = new FmtESRI();
 
-            foreach (GenericObject GO in (IEnumerable<ISetupObject>)GD["Processing Log"])
+            foreach (GenericObject GO in GD["Processing Log"])
             {
                 FPMap LogMap = new FPMap("LogMap");
                 PointLayer LogLayer = new PointLayer();

@@ -850,7 +850,7 @@ namespace Fenleza.Data
             if (rcv == null)
                 return null;
             
-            int cpid = (int)new DBInt(rcv["CropID"]);
+            int cpid = new DBInt(rcv["CropID"]);
             MelviDex.SMCrop cp = LoadCrop(AMaster, cpid);
             // A variety whose crop row is missing is not loaded, as LoadAll leaves it out. The
             // crop is saved only if it is not already in the master data.
@@ -998,8 +998,8 @@ namespace Fenleza.Data
                 // its layers later.
                 Fenleza.Map.FPMap fpm = new Fenleza.Map.FPMap((string)rm["Description"]);
                 DBGroupTag tag = new DBGroupTag();
-                tag.LayerGroupID = (int)new DBInt(rm["LayerGroupID"]);
-                tag.MapID = (int)new DBInt(rm["MapID"]);
+                tag.LayerGroupID = new DBInt(rm["LayerGroupID"]);
+                tag.MapID = new DBInt(rm["MapID"]);
                 fpm.Tag = tag;
                 root.Add(fpm);
             }
