@@ -75,7 +75,7 @@ namespace Fenleza.Common
 		/// </summary>
 		public override string ToString()
 		{
-			return Val.ToString("N" + Precision.ToString()) + " (" + Length + ")"; ;
+			return Val.ToString("N" + Precision.ToString()) + " (" + Length + ")";
 		}
 	}
 	#endregion Numeric

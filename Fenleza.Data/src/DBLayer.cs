@@ -117,7 +117,6 @@ namespace Fenleza.Data
                     insObjects.Add("ClientID", DBMan.ClientID);
                     DBMan.Exec(insObjects);
                     int pidx = 0;
-                    pidx = 0;
                     for (; pidx < p.Boundary.Count; pidx++)
                     {
                         Pt point = p.Boundary[pidx];
@@ -279,7 +278,6 @@ namespace Fenleza.Data
                     insObjects.Add("ClientID", DBMan.ClientID);
                     DBMan.Exec(insObjects);
                     int pidx = 0;
-                    pidx = 0;
                     for (; pidx < p.Boundary.Count; pidx++)
                     {
                         Pt point = p.Boundary[pidx];
@@ -607,7 +605,6 @@ namespace Fenleza.Data
                 {
                     p3t.Style.FillColor = (Color)new DBColor(rmain["FontColor"]);
                 }
-                int objid = new DBInt(rmain["ObjID"]);
                 ret.Add(p3t);
             }
             ret.Visible = true;
@@ -689,7 +686,6 @@ namespace Fenleza.Data
                 }
                 // A label is shown only for non-empty text, so type 5 points never get one.
                 p3t.Style.ShowLabel = p3t.Text.Length > 0;
-                int objid = new DBInt(rmain["ObjID"]);
                 ret.Add(p3t);
             }
             ret.Visible = true;

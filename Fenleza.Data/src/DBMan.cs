@@ -652,8 +652,7 @@ namespace Fenleza.Data
 
         public static DataTable MapSelect(string SQL)
         {
-            OleDbConnection AConnection = cnMapping;
-            OleDbDataAdapter adp = new OleDbDataAdapter(SQL, AConnection);
+            OleDbDataAdapter adp = new OleDbDataAdapter(SQL, cnMapping);
             DataTable retVal = new DataTable();
             try
             {
@@ -985,8 +984,7 @@ namespace Fenleza.Data
             // A missing row and a null GUID both return Guid.Empty.
             if (row != null && row["GUID"] != DBNull.Value)
             {
-                String SGUID = (string) row["GUID"];
-                return new Guid(SGUID);
+                return new Guid((string) row["GUID"]);
             }
             else
                 return Guid.Empty;
@@ -1007,8 +1005,7 @@ namespace Fenleza.Data
         {
             if (DBConnection.IsMSSQL)
             {
-                 string tmp = str.Replace("'", "''");
-                 return "'" + tmp + "'";
+                 return "'" + str.Replace("'", "''") + "'";
             }
 
             // Access literals are wrapped in double quotes unless the text holds a double quote,
@@ -1065,21 +1062,16 @@ namespace Fenleza.Data
                         default: break;
                     }
 
-                    string id;
                     foreach (DataRow row in table.Rows)
                     {
-                        id = row[icolumn].ToString();
-                        int idi;
-
                         // The ID must convert to an integer. If it does not, the whole repair
                         // stops at this row, and rows already updated keep their new GUIDs.
-                        idi = Convert.ToInt32(id);
+                        int idi = Convert.ToInt32(row[icolumn].ToString());
 
                         UpdateQuery upd = new UpdateQuery(ATableName, "WHERE [" + col + "]=" + idi.ToString());
-                        Guid UID = Guid.NewGuid();
                         // GUIDs are stored as upper-case text in braces. Exists and IDOf build the
                         // same form when they search.
-                        upd.Add("GUID", "{" + UID.ToString().ToUpper() + "}");
+                        upd.Add("GUID", "{" + Guid.NewGuid().ToString().ToUpper() + "}");
                         ExecDirect(AConnection, upd);
                     }
 

@@ -150,8 +150,7 @@ namespace Fenleza.Data
 
             try
             {
-			    int	iVal = Convert.ToInt32(val);
-                return iVal;
+                return Convert.ToInt32(val);
             }
             catch
             {//eating exception,
@@ -172,8 +171,7 @@ namespace Fenleza.Data
 
             try
             {
-                double dVal = Convert.ToDouble(val);
-                return dVal;
+                return Convert.ToDouble(val);
             }
             catch
             {//eating exception,

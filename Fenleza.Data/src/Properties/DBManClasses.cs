@@ -95,10 +95,9 @@ namespace Fenleza.Data
                         sfilter += " AND [" + kt.pk3 + "]=" + r[kt.pk3].ToString();
 
                     UpdateQuery Q = new UpdateQuery(ATableName, sfilter);
-                    Guid gd = Guid.NewGuid();
                     // The GUID is stored upper-case in braces, the same form the metadata filters
                     // use when matching MasterGUID.
-                    Q.Add("GUID", "{" + gd.ToString().ToUpper() + "}");
+                    Q.Add("GUID", "{" + Guid.NewGuid().ToString().ToUpper() + "}");
                     DBMan.ExecDirect(AConnection, Q);
                 }
                 Common.Log.Msg(tb.Rows.Count.ToString() + " GUIDs have been created sucessfully.");
@@ -863,7 +862,6 @@ namespace Fenleza.Data
             sv.CropRef = cp.UID;
             sv.Name = (string)rcv["Variety"];
             sv.ID = AnID.ToString();
-            sv.CropRef = cp.UID;
             return sv;
         }
 
@@ -957,7 +955,7 @@ namespace Fenleza.Data
                 }
 
                 Guid guidV = new Guid((string)r["VarUID"]);
-                MelviDex.SMVariety sv = new MelviDex.SMVariety(gdr, new Guid((string)r["VarUID"]));
+                MelviDex.SMVariety sv = new MelviDex.SMVariety(gdr, guidV);
                 sv.CropRef = guidC;
                 sv.Name = (string)r["Variety"];
                 sv.ID = new DBInt(r["VarietyID"]).ToString();
