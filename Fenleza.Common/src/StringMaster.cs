@@ -71,13 +71,13 @@ namespace Fenleza.Common
 		/// </summary>
 		private static string SignatureOf(string AString)
 		{
-			string trimedList = AString.Trim().ToLower();
+			string trimmed = AString.Trim().ToLower();
 			string Res = "";
-			for (int i = 0; i < trimedList.Length; i++)
+			for (int i = 0; i < trimmed.Length; i++)
 			{
-				if (IgnoredChars.IndexOf(trimedList[i]) < 0)
+				if (IgnoredChars.IndexOf(trimmed[i]) < 0)
 				{
-					Res = Res + trimedList[i];
+					Res = Res + trimmed[i];
 				}
 			}
 			return Res;

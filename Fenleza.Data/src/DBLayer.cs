@@ -370,7 +370,7 @@ namespace Fenleza.Data
         /// Inserts a new layer group and returns its reference. The ID goes past both the stored
         /// counter and the table maximum.
         /// </summary>
-        public static LayerGroupRef CreateLayerGroup(string ADescription, MBR AnMbrRWGS)
+        public static LayerGroupRef CreateLayerGroup(string ADescription, MBR AnMbrWGS)
         {
             int layergroupid = DBMan.GetLastID("LayerGroup") + 1;
             int maxid = DBMan.GetMaxInt("LayerGroups", "LayerGroupID");
@@ -385,7 +385,7 @@ namespace Fenleza.Data
                 dr = DBMan.SelectFirst("Maps", "WHERE ClientID=" + DBMan.ClientID.ToString());
                 mapid = new DBInt(dr["MapID"]);
             }
-            MBR mbr = AnMbrRWGS;
+            MBR mbr = AnMbrWGS;
             // Without a bounding box, the group gets an extent far larger than any real
             // coordinates.
             if (mbr == null)
@@ -427,15 +427,15 @@ namespace Fenleza.Data
         /// </summary>
         public static PolygonLayer Load(int ALayerID)
         {
-            DataRow layerei = DBMan.Select("Layers", "LayerID", ALayerID);
-            if (layerei == null)
+            DataRow layerRow = DBMan.Select("Layers", "LayerID", ALayerID);
+            if (layerRow == null)
                 return null;
             PolygonLayer ret = new PolygonLayer();
-            int lid = new DBInt(layerei["LayerID"]);
-            ret.Name = (string)layerei["Description"];
-            if (layerei["ServerGUID"]!=DBNull.Value)
+            int lid = new DBInt(layerRow["LayerID"]);
+            ret.Name = (string)layerRow["Description"];
+            if (layerRow["ServerGUID"]!=DBNull.Value)
             {
-                ret.UID = new Guid((string)layerei["ServerGUID"]);
+                ret.UID = new Guid((string)layerRow["ServerGUID"]);
             }
             else
             {
@@ -544,15 +544,15 @@ namespace Fenleza.Data
         }
         public static PointLayer LoadPointLayer(int ALayerID)
         {
-            DataRow layerei = DBMan.Select("Layers", "LayerID", ALayerID);
-            if (layerei == null)
+            DataRow layerRow = DBMan.Select("Layers", "LayerID", ALayerID);
+            if (layerRow == null)
                 return null;
             PointLayer ret = new PointLayer();
-            int lid = new DBInt(layerei["LayerID"]);
-            ret.Name = (string)layerei["Description"];
-            if (layerei["ServerGUID"] != DBNull.Value)
+            int lid = new DBInt(layerRow["LayerID"]);
+            ret.Name = (string)layerRow["Description"];
+            if (layerRow["ServerGUID"] != DBNull.Value)
             {
-                ret.UID = new Guid((string)layerei["ServerGUID"]);
+                ret.UID = new Guid((string)layerRow["ServerGUID"]);
             }
             else
             {
@@ -612,15 +612,15 @@ namespace Fenleza.Data
         }
         public static PointLayer LoadPointTextLayer(int ALayerID)
         {
-            DataRow layerei = DBMan.Select("Layers", "LayerID", ALayerID);
-            if (layerei == null)
+            DataRow layerRow = DBMan.Select("Layers", "LayerID", ALayerID);
+            if (layerRow == null)
                 return null;
             PointLayer ret = new PointLayer();
-            int lid = new DBInt(layerei["LayerID"]);
-            ret.Name = (string)layerei["Description"];
-            if (layerei["ServerGUID"] != DBNull.Value)
+            int lid = new DBInt(layerRow["LayerID"]);
+            ret.Name = (string)layerRow["Description"];
+            if (layerRow["ServerGUID"] != DBNull.Value)
             {
-                ret.UID = new Guid((string)layerei["ServerGUID"]);
+                ret.UID = new Guid((string)layerRow["ServerGUID"]);
             }
             else
             {
@@ -696,15 +696,15 @@ namespace Fenleza.Data
         /// </summary>
         public static LineLayer LoadLineLayer(int ALayerID)
         {
-            DataRow layerei = DBMan.Select("Layers", "LayerID", ALayerID);
-            if (layerei == null)
+            DataRow layerRow = DBMan.Select("Layers", "LayerID", ALayerID);
+            if (layerRow == null)
                 return null;
             LineLayer ret = new LineLayer();
-            int lid = new DBInt(layerei["LayerID"]);
-            ret.Name = (string)layerei["Description"];
-            if (layerei["ServerGUID"] != DBNull.Value)
+            int lid = new DBInt(layerRow["LayerID"]);
+            ret.Name = (string)layerRow["Description"];
+            if (layerRow["ServerGUID"] != DBNull.Value)
             {
-                ret.UID = new Guid((string)layerei["ServerGUID"]);
+                ret.UID = new Guid((string)layerRow["ServerGUID"]);
             }
             else
             {

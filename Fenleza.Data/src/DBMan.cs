@@ -354,8 +354,8 @@ namespace Fenleza.Data
                     DataTable clientsConfig = DirectLoadTable(cnClients, "Config", "WHERE [Domain]='ColourScheme'");
                     if (clientsConfig.Rows.Count > 0)
                     {
-                        string RegSol = (string)clientsConfig.Rows[0]["Value1"];
-                        if (RegSol.Length > 0) Fenleza.Common.RegMan.ColorScheme = RegSol;
+                        string scheme = (string)clientsConfig.Rows[0]["Value1"];
+                        if (scheme.Length > 0) Fenleza.Common.RegMan.ColorScheme = scheme;
                     }
 
                     DataTable configTables = DirectLoadTable(cnClients, "Config", GetWHERE("Config") + " [Domain]='Country'");
@@ -390,8 +390,8 @@ namespace Fenleza.Data
                     DataTable config = DirectLoadTable(cnMapping, "Config", "WHERE [Domain]='ColorSchemeMap'");
                     if (config.Rows.Count > 0)
                     {
-                        string RegSol = (string)config.Rows[0]["Value1"];
-                        if (RegSol.Length > 0) Fenleza.Common.RegMan.ColorScheme = RegSol;
+                        string scheme = (string)config.Rows[0]["Value1"];
+                        if (scheme.Length > 0) Fenleza.Common.RegMan.ColorScheme = scheme;
                     }
                 }
                 // The table lists are built after every connection is open. GetConnection depends
@@ -793,11 +793,11 @@ namespace Fenleza.Data
 
             if (numString.Length > 3)
             {
-                string drive = Path.GetFileNameWithoutExtension(PAMDBName);
+                string fileName = Path.GetFileNameWithoutExtension(PAMDBName);
                 string ext = Path.GetExtension(PAMDBName);
                 // Removes the extra digits beyond three from the file name. Path.GetExtension
                 // already includes its own dot.
-                return drive.Remove(drive.Length + 3 - numString.Length) + ext;
+                return fileName.Remove(fileName.Length + 3 - numString.Length) + ext;
             }
             else
                 return PAMDBName;

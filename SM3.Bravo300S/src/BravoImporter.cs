@@ -100,9 +100,9 @@ namespace SM3.Bravo300S
 				CSVParser pdate = new CSVParser(parser[1], "/");
 				// The date field is day/month/two-digit year, and 2000 is added to the year, so
 				// 30/01/12 becomes 30 Jan 2012.
-				DateTime where = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
+				DateTime when = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
 
-				SMLog Log = SMan.CreateLog(gd, jobs[jobindex], "Client", "Unknown Farm", code, where.Year, "Product Application");
+				SMLog Log = SMan.CreateLog(gd, jobs[jobindex], "Client", "Unknown Farm", code, when.Year, "Product Application");
 				// A bad job file is not caught here, so one unreadable job header aborts the whole
 				// Connect.
 				SMan.SaveLog(Log, jobs[jobindex]);
@@ -127,13 +127,13 @@ namespace SM3.Bravo300S
 						line = f.ReadLine();
 					CSVParser parser = new CSVParser(line, ",");
 					CSVParser pdate = new CSVParser(parser[0], "/");
-					DateTime where = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
+					DateTime when = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
 					TimeSpan pstart = TimeSpan.Parse(parser[1]);
-					where += pstart;
+					when += pstart;
 
 					// Log files use the file name as the job code, unlike job files, which use the
 					// two characters taken from the name.
-					SMLog Log = SMan.CreateLog(gd, logs[logindex], "Client", "Unknown Farm", pname, where.Year, "Product Application");
+					SMLog Log = SMan.CreateLog(gd, logs[logindex], "Client", "Unknown Farm", pname, when.Year, "Product Application");
 					SMan.SaveLog(Log, logs[logindex]);
 					f.Close();
 				}
@@ -189,14 +189,14 @@ namespace SM3.Bravo300S
                             // In this layout field 0 is skipped and the date is field 1, so fields
                             // shift by one compared with the .log layout.
                             CSVParser pdate = new CSVParser(parser[1], "/");
-                            DateTime where = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
+                            DateTime when = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
                             TimeSpan pstart = TimeSpan.Parse(parser[2]);
-                            where += pstart;
+                            when += pstart;
                             DataRow nrow = Log.Records.NewRow();
                             // Column positions 7, 3, 1 and 0 are standard columns set up by
                             // CreateColumns.
                             nrow[7] = i + 1;
-                            nrow[3] = where;
+                            nrow[3] = when;
                             // Field 3 goes to column 1 and field 4 to column 0, so the file order
                             // is reversed when stored.
                             nrow[1] = double.Parse(parser[3], CultureInfo.InvariantCulture);
@@ -289,14 +289,14 @@ namespace SM3.Bravo300S
                             // 30/01/12,10:16:57,-8.138003,39.910002,0.310,0.310,102.391,15.153,0.310,nan,0.000,12.289,1009.911,0.012,25.200,90.000,10
                             CSVParser parser = new CSVParser(line, ",");
                             CSVParser pdate = new CSVParser(parser[0], "/");
-                            DateTime where = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
+                            DateTime when = new DateTime(int.Parse(pdate[2]) + 2000, int.Parse(pdate[1]), int.Parse(pdate[0]));
                             TimeSpan pstart = TimeSpan.Parse(parser[1]);
-                            where += pstart;
+                            when += pstart;
 
                             // create a new row entry
                             DataRow nrow = Log.Records.NewRow();
                             nrow[7] = 1;
-                            nrow[3] = where;
+                            nrow[3] = when;
                             // As in the job layout, the first coordinate goes to column 1 and the
                             // second to column 0.
                             nrow[1] = double.Parse(parser[2], CultureInfo.InvariantCulture);

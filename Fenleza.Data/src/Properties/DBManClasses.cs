@@ -397,9 +397,9 @@ namespace Fenleza.Data
                 string type =(string)r["MasterType"];
                 // Only the part before the first comma (the type's full name) is compared; the
                 // assembly part is ignored.
-                Fenleza.Common.CSVParser cvs = new Fenleza.Common.CSVParser(type, ",");
+                Fenleza.Common.CSVParser csv = new Fenleza.Common.CSVParser(type, ",");
                 Fenleza.Map.MapProperty mp = null;
-                switch (cvs[0])
+                switch (csv[0])
                 {
                     case "Fenleza.Map.MPDbl": mp = new Fenleza.Map.MPDbl(); break;
                     case "Fenleza.Map.MPInt": mp = new Fenleza.Map.MPInt(); break;
@@ -409,7 +409,7 @@ namespace Fenleza.Data
                     case "Fenleza.Common.MPPrecVal": mp = new Fenleza.Common.MPPrecVal(); break;
                     // Rows of unknown types are logged and skipped rather than failing the whole
                     // load.
-                    default: Common.Log.Err("Unsupported Map Metadata property: " + cvs[0]);
+                    default: Common.Log.Err("Unsupported Map Metadata property: " + csv[0]);
                         break;
                 }
                 if (mp == null)
